@@ -296,6 +296,11 @@ namespace TaskSystem.Tests
             Assert.Equal(new[] { "201 UNLOCK 1002", "101 FINISH ", "102 RECEIVEDAWARD " }, m_Updates);
             // A reward already received is not announced again.
             Assert.Equal(new[] { "TASKEVENT_FINISH 101" }, m_Events);
+
+            // A state with no process ends the running one and leaves none.
+            m_Client.Publish(DataRoute, """{"data":{"arrTaskInst":[{"id":6,"taskNodeId":201,"taskNodeStatus":4}]}}""");
+            Assert.Equal(TASKSTATE.DEFAULT, Task(201).CurrentState);
+            Assert.Null(Task(201).CurrentProcess);
         }
 
         [Fact]

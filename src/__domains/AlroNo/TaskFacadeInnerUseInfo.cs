@@ -307,6 +307,11 @@ namespace AlroNo
             }
 
             CurrentProcess = newProcess;
+            if (null == CurrentProcess)
+            {
+                return;
+            }
+
             if (CurrentProcess.taskBase == null)
             {
                 CurrentProcess.taskBase = this;
