@@ -4,7 +4,6 @@ using LitJson;
 using quest.roleTaskHandler;
 using ServerMsg.Push;
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace AlroNo
@@ -35,47 +34,47 @@ namespace AlroNo
             }
         }
 
-        protected void OnTaskDataUpdate(update_task_dataPush pUpdate_task_dataPush)
+        protected void OnTaskDataUpdate(update_task_dataPush pushData)
         {
-            if (pUpdate_task_dataPush.data.arr_task_id != null)
+            if (pushData.data.arr_task_id != null)
             {
-                TaskCheckHelper taskCheckHelper = new TaskCheckHelper(FullTaskInfo.allTask);
-                TaskCheckHelper taskCheckHelper2 = new TaskCheckHelper(FullTaskInfo.dealWithTaskList);
-                foreach (string text in pUpdate_task_dataPush.data.arr_task_id)
+                TaskCheckHelper allTaskHelper = new TaskCheckHelper(FullTaskInfo.allTask);
+                TaskCheckHelper dealWithTaskHelper = new TaskCheckHelper(FullTaskInfo.dealWithTaskList);
+                foreach (string taskListId in pushData.data.arr_task_id)
                 {
-                    int num = 0;
-                    int.TryParse(text, out num);
-                    TaskBase taskBase = taskCheckHelper.GetFirstTaskByLinkId(num);
+                    int listId = 0;
+                    int.TryParse(taskListId, out listId);
+                    TaskBase taskBase = allTaskHelper.GetFirstTaskByLinkId(listId);
                     if (taskBase != null)
                     {
-                        taskBase.ServeTaskListId = num;
+                        taskBase.ServeTaskListId = listId;
                         taskBase.CurrentState = TASKSTATE.UNLOCK;
-                        if (taskCheckHelper2.CheckByNodeId(taskBase.TaskTempleteNodeId) == null)
+                        if (dealWithTaskHelper.CheckByNodeId(taskBase.TaskTempleteNodeId) == null)
                         {
                             FullTaskInfo.dealWithTaskList.Add(taskBase);
                         }
 
-                        TaskDataInnerUpdate(taskBase.TaskTempleteNodeId, taskBase.CurrentState, num);
+                        TaskDataInnerUpdate(taskBase.TaskTempleteNodeId, taskBase.CurrentState, listId);
                     }
                 }
             }
 
-            if (pUpdate_task_dataPush.data.arr_task_inst != null)
+            if (pushData.data.arr_task_inst != null)
             {
-                TaskCheckHelper taskCheckHelper3 = new TaskCheckHelper(FullTaskInfo.allTask);
-                TaskCheckHelper taskCheckHelper4 = new TaskCheckHelper(FullTaskInfo.dealWithTaskList);
-                foreach (TaskInstPush taskInstPush in pUpdate_task_dataPush.data.arr_task_inst)
+                TaskCheckHelper allTaskHelper = new TaskCheckHelper(FullTaskInfo.allTask);
+                TaskCheckHelper dealWithTaskHelper = new TaskCheckHelper(FullTaskInfo.dealWithTaskList);
+                foreach (TaskInstPush taskInstPush in pushData.data.arr_task_inst)
                 {
-                    TaskBase taskBase2 = taskCheckHelper3.CheckByNodeId(taskInstPush.taskNodeId);
-                    if (taskBase2 != null)
+                    TaskBase taskBase = allTaskHelper.CheckByNodeId(taskInstPush.taskNodeId);
+                    if (taskBase != null)
                     {
-                        SetTaskDynamicInfo(taskBase2, taskInstPush.taskNodeStatus, taskInstPush.id);
-                        if (taskCheckHelper4.CheckByNodeId(taskBase2.TaskTempleteNodeId) == null)
+                        SetTaskDynamicInfo(taskBase, taskInstPush.taskNodeStatus, taskInstPush.id);
+                        if (dealWithTaskHelper.CheckByNodeId(taskBase.TaskTempleteNodeId) == null)
                         {
-                            FullTaskInfo.dealWithTaskList.Add(taskBase2);
+                            FullTaskInfo.dealWithTaskList.Add(taskBase);
                         }
 
-                        TaskDataInnerUpdate(taskBase2.TaskTempleteNodeId, taskBase2.CurrentState, null, taskBase2.CurrentState != TASKSTATE.RECEIVEDAWARD);
+                        TaskDataInnerUpdate(taskBase.TaskTempleteNodeId, taskBase.CurrentState, null, taskBase.CurrentState != TASKSTATE.RECEIVEDAWARD);
                     }
                 }
             }
@@ -94,13 +93,13 @@ namespace AlroNo
                     case TASKSTATE.UNLOCK:
                         break;
                     case TASKSTATE.START:
-                        MessageHelper.BroadcastMsg("TASKEVENT_START", taskBase.TaskTempleteNodeId);
+                        MessageHelper.BroadcastMsg(TaskEvent.TASKEVENT_START, taskBase.TaskTempleteNodeId);
                         break;
                     case TASKSTATE.FINISH:
-                        MessageHelper.BroadcastMsg("TASKEVENT_FINISH", taskBase.TaskTempleteNodeId);
+                        MessageHelper.BroadcastMsg(TaskEvent.TASKEVENT_FINISH, taskBase.TaskTempleteNodeId);
                         break;
                     case TASKSTATE.RECEIVEDAWARD:
-                        MessageHelper.BroadcastMsg("TASKEVENT_RECEIVEREWARD", taskBase.TaskTempleteNodeId);
+                        MessageHelper.BroadcastMsg(TaskEvent.TASKEVENT_RECEIVEREWARD, taskBase.TaskTempleteNodeId);
                         break;
                 }
             }
@@ -119,19 +118,19 @@ namespace AlroNo
             if (taskDataUpdateCb != null)
             {
                 Delegate[] invocationList = taskDataUpdateCb.GetInvocationList();
-                foreach (Delegate @delegate in invocationList)
+                foreach (Delegate handler in invocationList)
                 {
-                    taskDataUpdateCb = (Action<int, TASKSTATE, int?>)Delegate.Remove(taskDataUpdateCb, @delegate);
+                    taskDataUpdateCb = (Action<int, TASKSTATE, int?>)Delegate.Remove(taskDataUpdateCb, handler);
                 }
                 taskDataUpdateCb = null;
             }
 
             if (taskProgressDataUpdateCb != null)
             {
-                Delegate[] invocationList2 = taskProgressDataUpdateCb.GetInvocationList();
-                foreach (Delegate delegate2 in invocationList2)
+                Delegate[] invocationList = taskProgressDataUpdateCb.GetInvocationList();
+                foreach (Delegate handler in invocationList)
                 {
-                    taskProgressDataUpdateCb = (Action<int, List<JsonData>>)Delegate.Remove(taskProgressDataUpdateCb, delegate2);
+                    taskProgressDataUpdateCb = (Action<int, List<JsonData>>)Delegate.Remove(taskProgressDataUpdateCb, handler);
                 }
                 taskProgressDataUpdateCb = null;
             }
@@ -140,10 +139,8 @@ namespace AlroNo
             roleTaskHandlerService = null;
             if (pushService != null)
             {
-                update_task_dataPush update_task_dataPush = new update_task_dataPush();
-                pushService.UnSubscribe_update_task_dataPush(OnTaskDataUpdate, string.Format(update_task_dataPush.route, role_id));
-                update_task_process_dataPush update_task_process_dataPush = new update_task_process_dataPush();
-                pushService.UnSubscribe_update_task_progress_dataPush(OnTaskProgressDataUpdate, string.Format(update_task_process_dataPush.route, tenantId, role_id));
+                pushService.UnSubscribe_update_task_dataPush(OnTaskDataUpdate, string.Format(new update_task_dataPush().route, role_id));
+                pushService.UnSubscribe_update_task_progress_dataPush(OnTaskProgressDataUpdate, string.Format(new update_task_process_dataPush().route, tenantId, role_id));
             }
             pushService = null;
             role_id = 0uL;
@@ -175,19 +172,18 @@ namespace AlroNo
                 appId = pAppId;
             }
 
-            JsonData pTaskInfoData2 = JsonMapper.ToObject(pTaskInfoData);
-            foreach (JsonData item in (IEnumerable)pTaskInfoData2)
+            foreach (JsonData item in JsonMapper.ToObject(pTaskInfoData))
             {
                 TaskBase tempTaskBase = new TaskBase();
-                int num = 0;
-                int.TryParse(item["Id"].ToString(), out num);
-                tempTaskBase.TaskTempleteNodeId = num;
+                int nodeId = 0;
+                int.TryParse(item["Id"].ToString(), out nodeId);
+                tempTaskBase.TaskTempleteNodeId = nodeId;
                 foreach (TaskListInfo taskListInfo in taskList.TaskLists)
                 {
-                    int num2 = taskListInfo.TaskIds.FindIndex((int data) => data == tempTaskBase.TaskTempleteNodeId);
-                    if (num2 >= 0)
+                    int listIndex = taskListInfo.TaskIds.FindIndex((int data) => data == tempTaskBase.TaskTempleteNodeId);
+                    if (listIndex >= 0)
                     {
-                        tempTaskBase.TaskTempleteListIndex = num2;
+                        tempTaskBase.TaskTempleteListIndex = listIndex;
                         tempTaskBase.TaskTempleteListId = taskListInfo.TaskListId;
                     }
                 }
@@ -198,36 +194,36 @@ namespace AlroNo
                 tempTaskBase.type = item["CommonInfo"]["Type"].ToString();
                 if (item["CommonInfo"].ContainsKey("Conditions"))
                 {
-                    foreach (JsonData item2 in (IEnumerable)item["CommonInfo"]["Conditions"])
+                    foreach (JsonData condition in item["CommonInfo"]["Conditions"])
                     {
                         ConditionInfo conditionInfo = new ConditionInfo();
-                        int num3 = 0;
-                        int.TryParse(item2["TotalNum"].ToString(), out num3);
-                        conditionInfo.Desc = item2["Desc"].ToString();
-                        conditionInfo.TaskNodeId = num;
-                        conditionInfo.TotalNum = num3;
-                        if (item2.ContainsKey("IntParams"))
+                        int totalNum = 0;
+                        int.TryParse(condition["TotalNum"].ToString(), out totalNum);
+                        conditionInfo.Desc = condition["Desc"].ToString();
+                        conditionInfo.TaskNodeId = nodeId;
+                        conditionInfo.TotalNum = totalNum;
+                        if (condition.ContainsKey("IntParams"))
                         {
-                            foreach (JsonData item3 in (IEnumerable)item2["IntParams"])
+                            foreach (JsonData intParam in condition["IntParams"])
                             {
-                                conditionInfo.IntParams.Add(item3.AsInt);
+                                conditionInfo.IntParams.Add(intParam.AsInt);
                             }
                         }
 
-                        if (item2.ContainsKey("StrParams"))
+                        if (condition.ContainsKey("StrParams"))
                         {
-                            foreach (JsonData item4 in (IEnumerable)item2["StrParams"])
+                            foreach (JsonData strParam in condition["StrParams"])
                             {
-                                conditionInfo.StrParams.Add(item4.AsString);
+                                conditionInfo.StrParams.Add(strParam.AsString);
                             }
                         }
 
-                        string[] array = item2["IConditionCurrentNum"].ToString().Split('|');
-                        if (array.Length == 3)
+                        string[] checkerType = condition["IConditionCurrentNum"].ToString().Split(ClassSplit);
+                        if (checkerType.Length == 3)
                         {
-                            ConditionCurrentNumBase conditionCurrentNumBase = ReflectionHelper.CreateInstance<ConditionCurrentNumBase>(array[0], array[1], array[2]);
-                            conditionCurrentNumBase.ConditionInfoData = conditionInfo;
-                            conditionInfo.NumChecker = conditionCurrentNumBase;
+                            ConditionCurrentNumBase numChecker = ReflectionHelper.CreateInstance<ConditionCurrentNumBase>(checkerType[0], checkerType[1], checkerType[2]);
+                            numChecker.ConditionInfoData = conditionInfo;
+                            conditionInfo.NumChecker = numChecker;
                         }
 
                         tempTaskBase.ConditionInfoList.Add(conditionInfo);
@@ -235,42 +231,42 @@ namespace AlroNo
                 }
                 else if (item["CommonInfo"].ContainsKey("descCondition") && item["CommonInfo"].ContainsKey("IConditionCurrentNum") && item["CommonInfo"].ContainsKey("sum"))
                 {
-                    ConditionInfo conditionInfo2 = new ConditionInfo();
-                    int num4 = 0;
-                    int.TryParse(item["CommonInfo"]["sum"].ToString(), out num4);
-                    conditionInfo2.Desc = item["CommonInfo"]["descCondition"].ToString();
-                    conditionInfo2.TotalNum = num4;
-                    string[] array2 = item["CommonInfo"]["IConditionCurrentNum"].ToString().Split('|');
-                    if (array2.Length == 3)
+                    ConditionInfo conditionInfo = new ConditionInfo();
+                    int totalNum = 0;
+                    int.TryParse(item["CommonInfo"]["sum"].ToString(), out totalNum);
+                    conditionInfo.Desc = item["CommonInfo"]["descCondition"].ToString();
+                    conditionInfo.TotalNum = totalNum;
+                    string[] checkerType = item["CommonInfo"]["IConditionCurrentNum"].ToString().Split(ClassSplit);
+                    if (checkerType.Length == 3)
                     {
-                        conditionInfo2.NumChecker = ReflectionHelper.CreateInstance<ConditionCurrentNumBase>(array2[0], array2[1], array2[2]);
+                        conditionInfo.NumChecker = ReflectionHelper.CreateInstance<ConditionCurrentNumBase>(checkerType[0], checkerType[1], checkerType[2]);
                     }
 
-                    tempTaskBase.ConditionInfoList.Add(conditionInfo2);
+                    tempTaskBase.ConditionInfoList.Add(conditionInfo);
                 }
 
                 if (item["CommonInfo"].ContainsKey("ExtraInfo"))
                 {
                     ExtraInfo extraInfo = new ExtraInfo();
-                    JsonData jsonData = item["CommonInfo"]["ExtraInfo"];
-                    if (jsonData.ContainsKey("ShieldedByClient"))
+                    JsonData extraInfoData = item["CommonInfo"]["ExtraInfo"];
+                    if (extraInfoData.ContainsKey("ShieldedByClient"))
                     {
-                        extraInfo.ShieldedByClient = jsonData["ShieldedByClient"].AsBool;
+                        extraInfo.ShieldedByClient = extraInfoData["ShieldedByClient"].AsBool;
                     }
 
-                    if (jsonData.ContainsKey("IntParams"))
+                    if (extraInfoData.ContainsKey("IntParams"))
                     {
-                        foreach (JsonData item5 in (IEnumerable)jsonData["IntParams"])
+                        foreach (JsonData intParam in extraInfoData["IntParams"])
                         {
-                            extraInfo.IntParams.Add(item5.AsInt);
+                            extraInfo.IntParams.Add(intParam.AsInt);
                         }
                     }
 
-                    if (jsonData.ContainsKey("StrParams"))
+                    if (extraInfoData.ContainsKey("StrParams"))
                     {
-                        foreach (JsonData item6 in (IEnumerable)jsonData["StrParams"])
+                        foreach (JsonData strParam in extraInfoData["StrParams"])
                         {
-                            extraInfo.StrParams.Add(item6.AsString);
+                            extraInfo.StrParams.Add(strParam.AsString);
                         }
                     }
 
@@ -279,27 +275,27 @@ namespace AlroNo
 
                 if (item["CommonInfo"].ContainsKey("Rewards"))
                 {
-                    foreach (JsonData item7 in (IEnumerable)item["CommonInfo"]["Rewards"])
+                    foreach (JsonData reward in item["CommonInfo"]["Rewards"])
                     {
                         RewardInfo rewardInfo = new RewardInfo();
-                        int num5 = 0;
-                        int.TryParse(item7["RewardId"].ToString(), out num5);
-                        int num6 = 0;
-                        int.TryParse(item7["Count"].ToString(), out num6);
-                        rewardInfo.RewardId = num5;
-                        rewardInfo.Count = num6;
+                        int rewardId = 0;
+                        int.TryParse(reward["RewardId"].ToString(), out rewardId);
+                        int count = 0;
+                        int.TryParse(reward["Count"].ToString(), out count);
+                        rewardInfo.RewardId = rewardId;
+                        rewardInfo.Count = count;
                         tempTaskBase.RewardInfoList.Add(rewardInfo);
                     }
                 }
 
-                string[] array3 = item["UnlockProcess"]["type"].ToString().Split('|');
-                tempTaskBase.UnlockProcess = ReflectionHelper.CreateInstance<ProcessBase>(array3[0], array3[1], array3[2]);
-                array3 = item["StartProcess"]["type"].ToString().Split('|');
-                tempTaskBase.StartProcess = ReflectionHelper.CreateInstance<ProcessBase>(array3[0], array3[1], array3[2]);
-                array3 = item["FinishProcess"]["type"].ToString().Split('|');
-                tempTaskBase.FinishProcess = ReflectionHelper.CreateInstance<ProcessBase>(array3[0], array3[1], array3[2]);
-                array3 = item["ReceiveRewardProcess"]["type"].ToString().Split('|');
-                tempTaskBase.ReceiveRewardProcess = ReflectionHelper.CreateInstance<ProcessBase>(array3[0], array3[1], array3[2]);
+                string[] processType = item["UnlockProcess"]["type"].ToString().Split(ClassSplit);
+                tempTaskBase.UnlockProcess = ReflectionHelper.CreateInstance<ProcessBase>(processType[0], processType[1], processType[2]);
+                processType = item["StartProcess"]["type"].ToString().Split(ClassSplit);
+                tempTaskBase.StartProcess = ReflectionHelper.CreateInstance<ProcessBase>(processType[0], processType[1], processType[2]);
+                processType = item["FinishProcess"]["type"].ToString().Split(ClassSplit);
+                tempTaskBase.FinishProcess = ReflectionHelper.CreateInstance<ProcessBase>(processType[0], processType[1], processType[2]);
+                processType = item["ReceiveRewardProcess"]["type"].ToString().Split(ClassSplit);
+                tempTaskBase.ReceiveRewardProcess = ReflectionHelper.CreateInstance<ProcessBase>(processType[0], processType[1], processType[2]);
                 FullTaskInfo.allTask.Add(tempTaskBase);
                 tempTaskBase.UnlockProcess.Init(item["UnlockProcess"]["params"], tempTaskBase);
                 tempTaskBase.StartProcess.Init(item["StartProcess"]["params"], tempTaskBase);
@@ -310,10 +306,8 @@ namespace AlroNo
             INDGameClient iNDGameClient = GameClientCacheMgr.GetInstance().GetCacheClient(netClientKey);
             roleTaskHandlerService = new RoleTaskHandlerService(iNDGameClient);
             pushService = new PushService(iNDGameClient);
-            update_task_dataPush update_task_dataPush = new update_task_dataPush();
-            pushService.Subscribe_update_task_data_Push(OnTaskDataUpdate, string.Format(update_task_dataPush.route, role_id));
-            update_task_process_dataPush update_task_process_dataPush = new update_task_process_dataPush();
-            pushService.Subscribe_update_task_progress_data_Push(OnTaskProgressDataUpdate, string.Format(update_task_process_dataPush.route, tenantId, role_id));
+            pushService.Subscribe_update_task_data_Push(OnTaskDataUpdate, string.Format(new update_task_dataPush().route, role_id));
+            pushService.Subscribe_update_task_progress_data_Push(OnTaskProgressDataUpdate, string.Format(new update_task_process_dataPush().route, tenantId, role_id));
             m_InitOK = true;
         }
 
@@ -325,24 +319,24 @@ namespace AlroNo
             if (m_InitOK)
             {
                 LoadTaskEditorRequest loadTaskEditorRequest = new LoadTaskEditorRequest();
-                loadTaskEditorRequest.app_id = appId.ToString();
+                loadTaskEditorRequest.app_id = appId;
                 roleTaskHandlerService.SendRequestLoadTaskEditor(loadTaskEditorRequest, delegate (LoadTaskEditorResponse pTask)
                 {
-                    TaskCheckHelper taskCheckHelper = new TaskCheckHelper(FullTaskInfo.allTask);
-                    foreach (string item in pTask.arr_gametask_id)
+                    TaskCheckHelper allTaskHelper = new TaskCheckHelper(FullTaskInfo.allTask);
+                    foreach (string gameTaskId in pTask.arr_gametask_id)
                     {
-                        string[] array = item.Split('_');
-                        int num = 0;
-                        int.TryParse(array[1], out num);
-                        TaskBase taskBase = taskCheckHelper.GetFirstTaskByLinkId(num);
+                        string[] ids = gameTaskId.Split('_');
+                        int listId = 0;
+                        int.TryParse(ids[1], out listId);
+                        TaskBase taskBase = allTaskHelper.GetFirstTaskByLinkId(listId);
                         if (taskBase != null)
                         {
-                            int num2 = 0;
-                            int.TryParse(array[0], out num2);
-                            int num3 = 0;
-                            int.TryParse(array[2], out num3);
-                            taskBase.ServeTaskListId = num2;
-                            taskBase.ServeTaskId = num3;
+                            int serveTaskListId = 0;
+                            int.TryParse(ids[0], out serveTaskListId);
+                            int serveTaskId = 0;
+                            int.TryParse(ids[2], out serveTaskId);
+                            taskBase.ServeTaskListId = serveTaskListId;
+                            taskBase.ServeTaskId = serveTaskId;
                         }
                     }
 
@@ -360,23 +354,23 @@ namespace AlroNo
             {
                 LoadTaskRequest loadTaskRequest = new LoadTaskRequest();
                 loadTaskRequest.role_id = role_id;
-                loadTaskRequest.app_id = appId.ToString();
+                loadTaskRequest.app_id = appId;
                 roleTaskHandlerService.SendRequestLoadTask(loadTaskRequest, delegate (LoadTaskResponse pTask)
                 {
                     if (pTask.arr_task_id != null)
                     {
-                        TaskCheckHelper taskCheckHelper = new TaskCheckHelper(FullTaskInfo.allTask);
-                        TaskCheckHelper taskCheckHelper2 = new TaskCheckHelper(FullTaskInfo.dealWithTaskList);
-                        foreach (string pTaskId in pTask.arr_task_id)
+                        TaskCheckHelper allTaskHelper = new TaskCheckHelper(FullTaskInfo.allTask);
+                        TaskCheckHelper dealWithTaskHelper = new TaskCheckHelper(FullTaskInfo.dealWithTaskList);
+                        foreach (string taskListId in pTask.arr_task_id)
                         {
-                            int num = 0;
-                            int.TryParse(pTaskId, out num);
-                            TaskBase taskBase = taskCheckHelper.GetFirstTaskByLinkId(num);
+                            int listId = 0;
+                            int.TryParse(taskListId, out listId);
+                            TaskBase taskBase = allTaskHelper.GetFirstTaskByLinkId(listId);
                             if (taskBase != null)
                             {
-                                taskBase.ServeTaskListId = num;
+                                taskBase.ServeTaskListId = listId;
                                 taskBase.CurrentState = TASKSTATE.UNLOCK;
-                                if (taskCheckHelper2.CheckByNodeId(taskBase.TaskTempleteNodeId) == null)
+                                if (dealWithTaskHelper.CheckByNodeId(taskBase.TaskTempleteNodeId) == null)
                                 {
                                     FullTaskInfo.dealWithTaskList.Add(taskBase);
                                 }
@@ -385,31 +379,31 @@ namespace AlroNo
                             }
                             else
                             {
-                                FullTaskInfo.cacheUnlockTask[pTaskId] = pTaskId;
+                                FullTaskInfo.cacheUnlockTask[taskListId] = taskListId;
                             }
                         }
                     }
 
                     if (pTask.arr_task_inst != null)
                     {
-                        TaskCheckHelper taskCheckHelper3 = new TaskCheckHelper(FullTaskInfo.allTask);
-                        TaskCheckHelper taskCheckHelper4 = new TaskCheckHelper(FullTaskInfo.dealWithTaskList);
-                        foreach (TaskInst pTask2 in pTask.arr_task_inst)
+                        TaskCheckHelper allTaskHelper = new TaskCheckHelper(FullTaskInfo.allTask);
+                        TaskCheckHelper dealWithTaskHelper = new TaskCheckHelper(FullTaskInfo.dealWithTaskList);
+                        foreach (TaskInst taskInst in pTask.arr_task_inst)
                         {
-                            TaskBase taskBase2 = taskCheckHelper3.CheckByNodeId(pTask2.task_node_id);
-                            if (taskBase2 != null)
+                            TaskBase taskBase = allTaskHelper.CheckByNodeId(taskInst.task_node_id);
+                            if (taskBase != null)
                             {
-                                SetTaskDynamicInfo(taskBase2, pTask2.task_node_status, pTask2.id);
-                                if (taskCheckHelper4.CheckByNodeId(pTask2.task_node_id) == null)
+                                SetTaskDynamicInfo(taskBase, taskInst.task_node_status, taskInst.id);
+                                if (dealWithTaskHelper.CheckByNodeId(taskInst.task_node_id) == null)
                                 {
-                                    FullTaskInfo.dealWithTaskList.Add(taskBase2);
+                                    FullTaskInfo.dealWithTaskList.Add(taskBase);
                                 }
 
-                                TaskDataInnerUpdate(taskBase2.TaskTempleteNodeId, taskBase2.CurrentState, null, sendBroadcast: false);
+                                TaskDataInnerUpdate(taskBase.TaskTempleteNodeId, taskBase.CurrentState, null, sendBroadcast: false);
                             }
                             else
                             {
-                                FullTaskInfo.cacheTaskInstPush[pTask2.task_node_id] = pTask2;
+                                FullTaskInfo.cacheTaskInstPush[taskInst.task_node_id] = taskInst;
                             }
                         }
                     }
@@ -467,16 +461,16 @@ namespace AlroNo
                     startTaskNodeRequest.task_inst_id = taskBase.ServeTaskInstId;
                     roleTaskHandlerService.SendRequestStartTaskNode(startTaskNodeRequest, delegate (StartTaskNodeResponse pTask)
                     {
-                        TaskBase taskBase2 = SetTaskDynamicInfo(pTask.task_node_id.ToString(), pTask.task_node_status, pTask.id);
-                        if (taskBase2 != null)
+                        TaskBase updatedTask = SetTaskDynamicInfo(pTask.task_node_id.ToString(), pTask.task_node_status, pTask.id);
+                        if (updatedTask != null)
                         {
-                            taskBase2.ServeTaskInstId = pTask.id;
-                            if (!FullTaskInfo.dealWithTaskList.Contains(taskBase2))
+                            updatedTask.ServeTaskInstId = pTask.id;
+                            if (!FullTaskInfo.dealWithTaskList.Contains(updatedTask))
                             {
-                                FullTaskInfo.dealWithTaskList.Add(taskBase2);
+                                FullTaskInfo.dealWithTaskList.Add(updatedTask);
                             }
 
-                            TaskDataInnerUpdate(taskBase2.TaskTempleteNodeId, taskBase2.CurrentState, null);
+                            TaskDataInnerUpdate(updatedTask.TaskTempleteNodeId, updatedTask.CurrentState, null);
                         }
 
                         if (pStartTaskNodeAction != null)
@@ -531,10 +525,10 @@ namespace AlroNo
                     giveupTaskRequest.task_inst_id = taskBase.ServeTaskInstId;
                     roleTaskHandlerService.SendRequestGiveupTask(giveupTaskRequest, delegate (GiveupTaskResponse pTask)
                     {
-                        TaskBase taskBase2 = SetTaskDynamicInfo(pTask.module_node_id.ToString(), pTask.task_node_status, pTask.id);
-                        if (taskBase2 != null)
+                        TaskBase updatedTask = SetTaskDynamicInfo(pTask.module_node_id.ToString(), pTask.task_node_status, pTask.id);
+                        if (updatedTask != null)
                         {
-                            TaskDataInnerUpdate(taskBase2.TaskTempleteNodeId, taskBase2.CurrentState, null);
+                            TaskDataInnerUpdate(updatedTask.TaskTempleteNodeId, updatedTask.CurrentState, null);
                         }
 
                         if (pAction != null)
@@ -589,10 +583,10 @@ namespace AlroNo
                     processTaskRequest.task_inst_id = taskBase.ServeTaskInstId;
                     roleTaskHandlerService.SendRequestProcessTask(processTaskRequest, delegate (ProcessTaskResponse pTask)
                     {
-                        TaskBase taskBase2 = SetTaskDynamicInfo(pTask.task_node_id.ToString(), pTask.task_node_status, pTask.id);
-                        if (taskBase2 != null)
+                        TaskBase updatedTask = SetTaskDynamicInfo(pTask.task_node_id.ToString(), pTask.task_node_status, pTask.id);
+                        if (updatedTask != null)
                         {
-                            TaskDataInnerUpdate(taskBase2.TaskTempleteNodeId, taskBase2.CurrentState, null);
+                            TaskDataInnerUpdate(updatedTask.TaskTempleteNodeId, updatedTask.CurrentState, null);
                         }
 
                         if (pAction != null)
@@ -648,32 +642,32 @@ namespace AlroNo
                     finishTaskRequest.task_inst_id = taskBase.ServeTaskInstId;
                     roleTaskHandlerService.SendRequestFinishTask(finishTaskRequest, delegate (FinishTaskResponse pTask)
                     {
-                        TaskBase taskBase2 = null;
+                        TaskBase finishedTask = null;
                         if (pTask.inst.finish == 1)
                         {
-                            taskBase2 = SetTaskDynamicInfo(pTask.inst.task_node_id.ToString(), 3, pTask.inst.id);
-                            if (taskBase2 != null)
+                            finishedTask = SetTaskDynamicInfo(pTask.inst.task_node_id.ToString(), (int)TASKSTATE.RECEIVEDAWARD, pTask.inst.id);
+                            if (finishedTask != null)
                             {
-                                TaskDataInnerUpdate(taskBase2.TaskTempleteNodeId, taskBase2.CurrentState, null);
+                                TaskDataInnerUpdate(finishedTask.TaskTempleteNodeId, finishedTask.CurrentState, null);
                             }
                         }
                         else
                         {
-                            taskBase2 = SetTaskDynamicInfo(pTask.before_node_id.ToString(), 3, -1);
-                            if (taskBase2 != null)
+                            finishedTask = SetTaskDynamicInfo(pTask.before_node_id.ToString(), (int)TASKSTATE.RECEIVEDAWARD, -1);
+                            if (finishedTask != null)
                             {
-                                TaskDataInnerUpdate(taskBase2.TaskTempleteNodeId, taskBase2.CurrentState, null);
+                                TaskDataInnerUpdate(finishedTask.TaskTempleteNodeId, finishedTask.CurrentState, null);
                             }
 
-                            TaskBase taskBase3 = SetTaskDynamicInfo(pTask.inst.task_node_id.ToString(), pTask.inst.task_node_status, pTask.inst.id);
-                            if (taskBase3 != null)
+                            TaskBase nextTask = SetTaskDynamicInfo(pTask.inst.task_node_id.ToString(), pTask.inst.task_node_status, pTask.inst.id);
+                            if (nextTask != null)
                             {
-                                if (!FullTaskInfo.dealWithTaskList.Contains(taskBase3))
+                                if (!FullTaskInfo.dealWithTaskList.Contains(nextTask))
                                 {
-                                    FullTaskInfo.dealWithTaskList.Add(taskBase3);
+                                    FullTaskInfo.dealWithTaskList.Add(nextTask);
                                 }
 
-                                TaskDataInnerUpdate(taskBase3.TaskTempleteNodeId, taskBase3.CurrentState, null);
+                                TaskDataInnerUpdate(nextTask.TaskTempleteNodeId, nextTask.CurrentState, null);
                             }
                         }
 
@@ -702,21 +696,21 @@ namespace AlroNo
                     }
                     else
                     {
-                        foreach (ConditionInfo conditionInfo2 in item.ConditionInfoList)
+                        foreach (ConditionInfo conditionInfo in item.ConditionInfoList)
                         {
-                            int num = 0;
-                            if (conditionInfo2.NumChecker != null)
+                            int currentNum = 0;
+                            if (conditionInfo.NumChecker != null)
                             {
-                                num = conditionInfo2.NumChecker.GetNum();
+                                currentNum = conditionInfo.NumChecker.GetNum();
                             }
 
-                            if (num > conditionInfo2.TotalNum)
+                            if (currentNum > conditionInfo.TotalNum)
                             {
-                                conditionInfo2.CurrentNum = conditionInfo2.TotalNum;
+                                conditionInfo.CurrentNum = conditionInfo.TotalNum;
                             }
                             else
                             {
-                                conditionInfo2.CurrentNum = num;
+                                conditionInfo.CurrentNum = currentNum;
                             }
                         }
                     }
@@ -733,8 +727,7 @@ namespace AlroNo
                 return false;
             }
 
-            int num = taskListInfo.TaskIds[0];
-            return num == pTaskTempleteNodeId;
+            return taskListInfo.TaskIds[0] == pTaskTempleteNodeId;
         }
 
         protected TaskBase GetTaskListFirstTask(int pTaskListId)
@@ -760,9 +753,9 @@ namespace AlroNo
 
         protected TaskBase SetTaskDynamicInfo(string pTaskNodeId, int pTaskNodeStatus, int pInstId)
         {
-            int num = 0;
-            int.TryParse(pTaskNodeId, out num);
-            TaskBase taskBase = GetTaskBase(num);
+            int nodeId = 0;
+            int.TryParse(pTaskNodeId, out nodeId);
+            TaskBase taskBase = GetTaskBase(nodeId);
             if (taskBase != null)
             {
                 taskBase.CurrentState = (TASKSTATE)pTaskNodeStatus;
@@ -775,8 +768,7 @@ namespace AlroNo
 
         protected bool CheckIsTaskListId(int pTaskId)
         {
-            TaskListInfo taskListInfo = taskList.TaskLists.Find((TaskListInfo p) => p.TaskListId == pTaskId);
-            return taskListInfo != null;
+            return taskList.TaskLists.Find((TaskListInfo p) => p.TaskListId == pTaskId) != null;
         }
 
         public TaskBase GetTaskBaseOfFirstList(int listId)
@@ -791,13 +783,7 @@ namespace AlroNo
                 return null;
             }
 
-            TaskBase taskBase = FullTaskInfo.allTask.Find((TaskBase p) => p.TaskTempleteNodeId == pNodeId || p.ServeTaskId == pNodeId || p.ServeTaskInstId == pNodeId);
-            if (taskBase != null)
-            {
-                return taskBase;
-            }
-
-            return null;
+            return FullTaskInfo.allTask.Find((TaskBase p) => p.TaskTempleteNodeId == pNodeId || p.ServeTaskId == pNodeId || p.ServeTaskInstId == pNodeId);
         }
 
         public TaskBase GetTaskBaseByListId(int pListId)
@@ -807,13 +793,7 @@ namespace AlroNo
                 return null;
             }
 
-            TaskBase taskBase = FullTaskInfo.allTask.Find((TaskBase p) => p.TaskTempleteListId == pListId || p.ServeTaskListId == pListId);
-            if (taskBase != null)
-            {
-                return taskBase;
-            }
-
-            return null;
+            return FullTaskInfo.allTask.Find((TaskBase p) => p.TaskTempleteListId == pListId || p.ServeTaskListId == pListId);
         }
         #endregion
     }
