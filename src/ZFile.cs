@@ -7,14 +7,13 @@ class ZFile
     /// </summary>
     /// <param name="data">string</param>
     /// <param name="pPath">Path</param>
-	public static string SavaProcess(string data, string pPath)
+	public static string SaveToFile(string data, string pPath)
 	{
-		string TheFilePath = pPath;
-		StreamWriter objStreamWriter = new StreamWriter(TheFilePath, false);//(Path, false):to clear
+		StreamWriter objStreamWriter = new StreamWriter(pPath, false);//(Path, false):to clear
 		objStreamWriter.Write(data);
 		objStreamWriter.Close();
 		objStreamWriter.Dispose();
-		return TheFilePath;
+		return pPath;
 	}
 	/// <summary>
 	/// file to string

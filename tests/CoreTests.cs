@@ -111,7 +111,7 @@ namespace TaskSystem.Tests
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
             try
             {
-                Assert.Equal(path, ZFile.SavaProcess("first\nsecond\r\nthird", path));
+                Assert.Equal(path, ZFile.SaveToFile("first\nsecond\r\nthird", path));
                 Assert.Equal("first\r\nsecond\r\nthird", ZFile.fileToString(path));
             }
             finally
